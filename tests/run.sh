@@ -10,6 +10,7 @@ start() { (cd "$out" && exec dotnet Backend.dll >/dev/null) & pid=$!; }
 start
 t health "$(get http://127.0.0.1:8082/_health)" 'Healthy 200'
 t hosts "$(get -H 'Host: example.com' http://127.0.0.1:8082/_health)" ' 400'
+t web "$(get http://localhost:8082/web/)" '<h1>Back end</h1>'
 kill $pid; wait $pid
 echo '{"Network":{"Endpoints":{"Http":{"Url":"http://127.0.0.1:5082"}}}}' >"$out/appsettings.json"
 start
