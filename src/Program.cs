@@ -52,7 +52,7 @@ app.Map("/web", _ =>
   app.UseStaticFiles();
 
   app.UseRouting();
-  app.UseEndpoints(endpoins => endpoins.MapFallbackToFile("web/index.html"));
+  app.UseEndpoints(endpoints => endpoints.MapFallbackToFile("web/index.html"));
 });
 
 app.Run();
